@@ -1,0 +1,19 @@
+using System.Linq;
+using CastIL.Blackboxes;
+
+namespace BlackboxEditor
+{
+	public static class MethodTypeExtension
+	{
+		/// <summary>
+		/// Counts commas between the first "(" and the first ")", e.g. "f(int,string)" gives 2 and
+		/// "f()" gives 0; a signature without ")" throws.
+		/// </summary>
+		public static int Parameters(this MethodType method)
+		{
+			int parameters = method.signature.IndexOf('(') + 1;
+			string paramsSection = method.signature.Substring(parameters, method.signature.IndexOf(')') - parameters);
+			return paramsSection.Any() ? paramsSection.Count(m => m == ',') + 1 : 0;
+		}	
+	}
+}
