@@ -167,4 +167,69 @@ namespace BlackboxEditor
             }
         }
     }
+
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.0.30319.33440")]
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace = "http://tempuri.org/Rules.xsd")]
+    public enum KindType
+    {
+
+        /// <remarks/>
+        collection_add,
+
+        /// <remarks/>
+        collection_set,
+
+        /// <remarks/>
+        collection_get,
+
+        /// <remarks/>
+        map_set,
+
+        /// <remarks/>
+        setter,
+
+        /// <remarks/>
+        input,
+
+        /// <remarks/>
+        web,
+
+        /// <remarks/>
+        database,
+
+        /// <remarks/>
+        xpath,
+
+        /// <remarks/>
+        script,
+
+        /// <remarks/>
+        runtime,
+
+        /// <remarks/>
+        ldap,
+
+        /// <remarks/>
+        log,
+
+        /// <remarks/>
+        @string,
+
+        /// <remarks/>
+        write_session,
+
+        /// <remarks/>
+        file,
+
+        /// <remarks/>
+        reflection,
+
+        /// <remarks/>
+        url,
+
+        /// <remarks/>
+        clear,
+    }
 }
