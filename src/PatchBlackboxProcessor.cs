@@ -3,6 +3,8 @@ using log4net;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Xml;
+using System.Xml.Serialization;
 
 namespace BlackboxEditor
 {
@@ -10,7 +12,7 @@ namespace BlackboxEditor
     {
         private static readonly ILog Log = LogManager.GetLogger(typeof(BlackboxEditor));
         /// <summary>
-        /// Equality and hashing use Key alone, so Except and Union treat items with the same type
+        /// Equality and hashing use Key alone, so Except treats items with the same type
         /// mangling and method signature as the same item.
         /// </summary>
         private class MergeItem : IEquatable<MergeItem>
@@ -39,9 +41,13 @@ namespace BlackboxEditor
             var patch = BlackBoxHelper.Load(option.Patch);
             Log.Info("Applying Patch....");
 
-            Patch(original, patch);
+            var patched = Patch(original, patch);
 
             Log.Info("Saving " + option.Output);
+            using (var writer = XmlWriter.Create(option.Output, new XmlWriterSettings { Indent = true, CloseOutput = true }))
+            {
+                new XmlSerializer(typeof(BlackBoxType)).Serialize(writer, patched);
+            }
         }
 
 
@@ -54,9 +60,8 @@ namespace BlackboxEditor
             MergeItem[] originalMergeItem = BuildMergeItems(original.AllTypes);
             MergeItem[] patchMergeItem = BuildMergeItems(patch.AllTypes);
 
-            // Except keeps original items whose key is not in the patch. Union then adds the patch
-            // items, and for equal keys the first item seen is kept.
-            MergeItem[] toAdd = originalMergeItem.Except(patchMergeItem).Union(patchMergeItem).ToArray();
+            // Except keeps original items whose key is not in the patch.
+            MergeItem[] toAdd = originalMergeItem.Except(patchMergeItem).ToArray();
 
             MergeItem[] all = patchMergeItem.Concat(toAdd).ToArray();
 
@@ -64,7 +69,7 @@ namespace BlackboxEditor
             // the patch's type.
             IEnumerable<IGrouping<string, MergeItem>> itemsToSave = all.GroupBy(m => m.Type.Mangling);
 
-            var resultBlackbox = new BlackBoxType();
+            var resultBlackbox = new BlackBoxType { name = original.name };
             resultBlackbox.Items = itemsToSave.Select(m => m.First().Type.CloneWithTheseChildren(resultBlackbox, m.Select(s => s.Method).ToArray())).ToArray();
 
             resultBlackbox.CompatibilityMode();

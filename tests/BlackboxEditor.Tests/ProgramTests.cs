@@ -75,5 +75,29 @@ namespace BlackboxEditor.Tests
             Assert.Contains("method m(int) returns void", castil);
             Assert.Contains("flow Flow source=1 sink=0", castil);
         }
+
+        [Fact]
+        public void PatchReplacesTheOriginalMethodsAndAddsTheNewOnes()
+        {
+            var original = Write("lib.blackbox.xml", @"<BlackBox name=""lib"">
+  <type Mangling=""a.B""><Method signature=""a()"" /><Method signature=""b()"" /></type>
+</BlackBox>");
+            var patch = Write("patch.blackbox.xml", @"<BlackBox name=""patch"">
+  <type Mangling=""a.B"">
+    <Method signature=""b()""><Flow source=""0"" sink=""-1"" mode=""Flow"" /></Method>
+    <Method signature=""c()"" />
+  </type>
+</BlackBox>");
+            var output = Path.Combine(folder, "patched.blackbox.xml");
+
+            var log = Run("patch", "-i", original, "-p", patch, "-o", output);
+
+            Assert.Contains("Success", log);
+            var patched = CastIL.Blackboxes.BlackBoxHelper.Load(output);
+            Assert.Equal("lib", patched.name);
+            var methods = patched.AllTypes["a.B"].Methods;
+            Assert.Equal(new[] { "a()", "b()", "c()" }, methods.Select(m => m.signature).OrderBy(s => s));
+            Assert.Equal(-1, Assert.Single(methods.Single(m => m.signature == "b()").Flow).sink);
+        }
     }
 }
