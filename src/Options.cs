@@ -77,11 +77,7 @@ Usage:
 		[OptionArray('b', "blackboxes", Required = true, HelpText = "Blackboxes to edit")]
 		public string[] Blackboxes { get; set; }
 
-		/// <summary>
-		/// Optional to the parser, yet Processor reads rules.Name without checking, so running
-		/// without it fails.
-		/// </summary>
-		[Option('r', "rules", HelpText = "File of rules for parametrization")]
+		[Option('r', "rules", Required = true, HelpText = "File of rules for parametrization")]
 		public string Rules { get; set; }
 
 		[Option('c', "castil", HelpText = "Output to castil files instead blackbox ones")]

@@ -48,8 +48,6 @@ namespace BlackboxEditor
 		public void Process()
 		{
 			RulesType rules = null;
-			// Without -r, rules stays null, and the later reads of rules.Name and
-			// rules.OrderedBlackboxes throw; only the Rules selection guards against null.
 			if (_options.Rules != null)
 			{
 				XmlSerializer rulesSerializer = new XmlSerializer(typeof(RulesType));
@@ -83,8 +81,7 @@ namespace BlackboxEditor
 				}
 				#endregion
 
-				// A HashSet, so a repeated type adds only once if TypeType compares by value;
-				// otherwise each occurrence stays.
+				// A HashSet, and TypeType compares by Mangling, so a repeated type adds only once.
 				var generatedBoxTypes = new HashSet<TypeType>();
 
 				var generator = new Generator {
@@ -124,8 +121,6 @@ namespace BlackboxEditor
 					#endregion
 
 					#region debug log
-					// This report is built but its string is thrown away, and only the header line
-					// is logged.
 					Log.Info(string.Format("{0}'s items not tag", blackbox.name));
 					IEnumerable<string> methods = generator.Methods;
 					switch(_options.Print)
@@ -149,7 +144,7 @@ namespace BlackboxEditor
 							          select String.Format("{0} {1}", methodsByClass.Key, methodsByClass.Count());
 							break;
 					}
-					methods.Aggregate(new StringBuilder(), (builder, s) => builder.AppendFormat("\t{0}\n", s)).ToString();
+					Log.Info(methods.Aggregate(new StringBuilder(), (builder, s) => builder.AppendFormat("\t{0}\n", s)).ToString());
 					#endregion
 				}
 				

@@ -81,6 +81,10 @@ namespace CastIL.Blackboxes
             DeclaringBlackBox = blackbox,
             IsInterface = IsInterface
         };
+
+        public override bool Equals(object obj) => obj is TypeType other && Mangling == other.Mangling;
+
+        public override int GetHashCode() => Mangling == null ? 0 : Mangling.GetHashCode();
     }
 
     public class ImplementsType

@@ -1,6 +1,7 @@
 namespace BlackboxEditor.Tests
 {
     using System;
+    using System.Collections.Generic;
     using System.IO;
     using System.Linq;
     using System.Runtime.CompilerServices;
@@ -48,6 +49,7 @@ namespace BlackboxEditor.Tests
         [Theory]
         [InlineData("")]
         [InlineData("unknown")]
+        [InlineData("rule -b lib.blackbox.xml -o out")]
         public void BadCommandLineLogsTheUsage(string commandLine)
         {
             var log = Run(commandLine.Split(' ', StringSplitOptions.RemoveEmptyEntries));
@@ -98,6 +100,71 @@ namespace BlackboxEditor.Tests
             var methods = patched.AllTypes["a.B"].Methods;
             Assert.Equal(new[] { "a()", "b()", "c()" }, methods.Select(m => m.signature).OrderBy(s => s));
             Assert.Equal(-1, Assert.Single(methods.Single(m => m.signature == "b()").Flow).sink);
+        }
+
+        /// <summary>
+        /// Writes lib.blackbox.xml and rules.xml (Name demo) and returns the rule command line.
+        /// </summary>
+        private string[] RuleCommandLine(params string[] more)
+        {
+            var blackbox = Write("lib.blackbox.xml", @"<BlackBox name=""lib"">
+  <type Mangling=""web.Request"">
+    <Method signature=""getParams()"" returnType=""[lib]web.Params"" />
+    <Method signature=""query(java.lang.String)"" returnType=""void"" />
+    <Method signature=""ignored()"" returnType=""void"" />
+  </type>
+  <type Mangling=""web.Session"">
+    <Method signature=""getParams()"" returnType=""[lib]web.Params"" />
+  </type>
+  <interface Mangling=""web.Params"">
+    <Method signature=""add(java.lang.String)"" returnType=""void"" />
+  </interface>
+</BlackBox>");
+            var rules = Write("rules.xml", @"<Rules xmlns=""http://tempuri.org/Rules.xsd"">
+  <Name>demo</Name>
+  <OrderedBlackboxes>lib</OrderedBlackboxes>
+  <Rule regex=""\.getParams\("" kind=""web"" />
+  <Rule regex=""Request\.query\(""><kind>database</kind></Rule>
+  <Rule regex=""Params\.add\("" kind=""collection_add"" />
+</Rules>");
+            return new[] { "rule", "-b", blackbox, "-r", rules, "-o", Path.Combine(folder, "out") }.Concat(more).ToArray();
+        }
+
+        /// <summary>
+        /// Each flow as mode:source>sink, then its caller, callee and token.
+        /// </summary>
+        internal static string Flows(IEnumerable<CastIL.Blackboxes.FlowType> flows) =>
+            string.Join(" ", flows.Select(f => $"{f.mode}:{f.source}>{f.sink}{f.caller}{f.callee}{f.token}"));
+
+        private static string Flows(CastIL.Blackboxes.TypeType type, string signature) => Flows(type.Methods.Single(m => m.signature == signature).Flow);
+
+        [Fact]
+        public void RuleTagsTheMethodsAndReportsTheUntaggedOnes()
+        {
+            var log = Run(RuleCommandLine("-p", "Class"));
+
+            Assert.Contains("Success", log);
+            Assert.Contains("lib's items not tag\n\tweb.Request 1", log);
+            var types = CastIL.Blackboxes.BlackBoxHelper.Load(Path.Combine(folder, "out", "lib.blackbox.xml")).AllTypes;
+            Assert.Equal("Source:0>-1[cast#unsafe#demo]cast#unsafe#demo.web.Params", Flows(types["web.Request"], "getParams()"));
+            Assert.Equal("Sink:0>0[cast#lib]Database.write Sink:1>0[cast#lib]Database.write", Flows(types["web.Request"], "query(java.lang.String)"));
+            Assert.Equal("Collection:1>0 Flow:0>-1", Flows(types["web.Params"], "add(java.lang.String)"));
+            Assert.DoesNotContain(types["web.Request"].Methods, m => m.signature == "ignored()");
+        }
+
+        [Fact]
+        public void RuleWithCastilWritesTheUnsafeTypesOnce()
+        {
+            var log = Run(RuleCommandLine("-c"));
+
+            Assert.Contains("Success", log);
+            var output = Path.Combine(folder, "out");
+            Assert.True(File.Exists(Path.Combine(output, "lib.castil")));
+            Assert.True(File.Exists(Path.Combine(output, "cast#unsafe#demo.castil")));
+            var unsafeType = Assert.Single(CastIL.Blackboxes.BlackBoxHelper.Load(Path.Combine(output, "cast#unsafe#demo.blackbox.xml")).Items);
+            Assert.Equal("cast#unsafe#demo.web.Params", unsafeType.Mangling);
+            Assert.Equal("[lib]web.Params", Assert.Single(unsafeType.Implements).Mangling);
+            Assert.Equal("Sink:1>0[cast#lib]Network.write", Flows(unsafeType, "add(java.lang.String)"));
         }
     }
 }
