@@ -70,7 +70,7 @@ namespace BlackboxEditor
             IEnumerable<IGrouping<string, MergeItem>> itemsToSave = all.GroupBy(m => m.Type.Mangling);
 
             var resultBlackbox = new BlackBoxType { name = original.name };
-            resultBlackbox.Items = itemsToSave.Select(m => m.First().Type.CloneWithTheseChildren(resultBlackbox, m.Select(s => s.Method).ToArray())).ToArray();
+            resultBlackbox.Items = itemsToSave.Select(m => m.First().Type.CloneWithTheseChildren(resultBlackbox, m.Select(s => s.Method).Where(s => s != null).ToArray())).ToArray();
 
             resultBlackbox.CompatibilityMode();
 
@@ -78,11 +78,12 @@ namespace BlackboxEditor
         }
 
         /// <summary>
-        /// The key is the type mangling, a dot, then the method signature, e.g. "A.B.m(int)".
+        /// The key is the type mangling, a dot, then the method signature, e.g. "A.B.m(int)". A type
+        /// without methods gives one item with no method, so the type is kept.
         /// </summary>
         private static MergeItem[] BuildMergeItems(Dictionary<string, TypeType> allTypes) => (from t in allTypes.Values
-                                                                                             from m in t.Methods
-                                                                                             select new MergeItem { Type = t, Method = m, Key = t.Mangling + "." + m.signature }).ToArray();
+                                                                                             from m in t.Methods ?? new MethodType[] { null }
+                                                                                             select new MergeItem { Type = t, Method = m, Key = t.Mangling + "." + m?.signature }).ToArray();
     }
 
 }

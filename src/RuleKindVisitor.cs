@@ -45,8 +45,8 @@ namespace BlackboxEditor
                             flow.Add(new FlowType { source = i, sourceSpecified = true, sink = 0, sinkSpecified = true, mode = FlowModeType.Flow });
 						break;
 					case KindType.setter:
-						for (int i = 2; i <= parameters; i++)
-                            flow.Add(new FlowType { source = 0, sourceSpecified = true, sink = i, sinkSpecified = true, mode = FlowModeType.Flow });
+						for (int i = 1; i <= parameters; i++)
+                            flow.Add(new FlowType { source = i, sourceSpecified = true, sink = 0, sinkSpecified = true, mode = FlowModeType.Flow });
 						break;
 					case KindType.input:
 						flow.Add(new FlowType { caller = "[cast#lib]Network.read", sink = -1, sinkSpecified = true, mode = FlowModeType.Return });

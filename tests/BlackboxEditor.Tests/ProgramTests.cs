@@ -83,6 +83,7 @@ namespace BlackboxEditor.Tests
         {
             var original = Write("lib.blackbox.xml", @"<BlackBox name=""lib"">
   <type Mangling=""a.B""><Method signature=""a()"" /><Method signature=""b()"" /></type>
+  <interface Mangling=""a.Empty"" />
 </BlackBox>");
             var patch = Write("patch.blackbox.xml", @"<BlackBox name=""patch"">
   <type Mangling=""a.B"">
@@ -97,6 +98,7 @@ namespace BlackboxEditor.Tests
             Assert.Contains("Success", log);
             var patched = CastIL.Blackboxes.BlackBoxHelper.Load(output);
             Assert.Equal("lib", patched.name);
+            Assert.True(patched.AllTypes["a.Empty"].IsInterface);
             var methods = patched.AllTypes["a.B"].Methods;
             Assert.Equal(new[] { "a()", "b()", "c()" }, methods.Select(m => m.signature).OrderBy(s => s));
             Assert.Equal(-1, Assert.Single(methods.Single(m => m.signature == "b()").Flow).sink);

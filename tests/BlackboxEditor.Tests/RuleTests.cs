@@ -14,7 +14,7 @@ namespace BlackboxEditor.Tests
     {
         [Theory]
         [InlineData("map_set", "put(K,V)", "Flow:2>0")]
-        [InlineData("setter", "set(a,b)", "Flow:0>2")]
+        [InlineData("setter", "setName(v)", "Flow:1>0")]
         [InlineData("input", "read()", "Return:0>-1[cast#lib]Network.read")]
         [InlineData("web", "send(a,b)", "Sink:1>0[cast#lib]Network.write Sink:2>0[cast#lib]Network.write")]
         [InlineData("collection_set", "set(int,E)", "Source:0>0 Collection:1>0 Collection:2>0 Flow:0>-1")]
