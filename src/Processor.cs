@@ -51,7 +51,8 @@ namespace BlackboxEditor
 			if (_options.Rules != null)
 			{
 				XmlSerializer rulesSerializer = new XmlSerializer(typeof(RulesType));
-				rules = rulesSerializer.Deserialize(File.OpenRead(_options.Rules)) as RulesType;
+				using (FileStream rulesFileStream = File.OpenRead(_options.Rules))
+					rules = rulesSerializer.Deserialize(rulesFileStream) as RulesType;
 			}
 			
 			#region prepare castil environment
@@ -92,8 +93,9 @@ namespace BlackboxEditor
 				};
 				foreach (string filename in OrderBlackboxes(rules.OrderedBlackboxes, _options.Blackboxes.ToList()))
 				{
-					FileStream blackboxFileStream = File.OpenRead(filename);
-					BlackBoxType blackbox = BlackBoxHelper.Load(blackboxFileStream);
+					BlackBoxType blackbox;
+					using (FileStream blackboxFileStream = File.OpenRead(filename))
+						blackbox = BlackBoxHelper.Load(blackboxFileStream);
 					
 					// A leading "[...]" prefix is stripped to get the base type name, e.g.
 					// "[lib]a.B" gives "a.B".
