@@ -59,7 +59,7 @@ namespace BlackboxEditor
 
                 // The first matching rule wins, so the order of Rules matters. The pattern is not
                 // anchored, so a match anywhere in the key counts.
-                var rule = this.Rules.FirstOrDefault(m2 => Regex.IsMatch(mangling, m2.regex));
+                var rule = this.Rules.FirstOrDefault(r => Regex.IsMatch(mangling, r.regex));
 
                 if (rule == null)
                 {

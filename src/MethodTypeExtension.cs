@@ -11,9 +11,9 @@ namespace BlackboxEditor
 		/// </summary>
 		public static int Parameters(this MethodType method)
 		{
-			int parameters = method.signature.IndexOf('(') + 1;
-			string paramsSection = method.signature.Substring(parameters, method.signature.IndexOf(')') - parameters);
-			return paramsSection.Any() ? paramsSection.Count(m => m == ',') + 1 : 0;
+			int start = method.signature.IndexOf('(') + 1;
+			string paramsSection = method.signature.Substring(start, method.signature.IndexOf(')') - start);
+			return paramsSection.Any() ? paramsSection.Count(c => c == ',') + 1 : 0;
 		}	
 	}
 }

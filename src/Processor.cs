@@ -157,26 +157,26 @@ namespace BlackboxEditor
 				// Each generated type copies the members of the type it shadows; an interface
 				// becomes an Implements entry with an empty base, and unresolved names keep their
 				// raw value.
-				foreach (var m in generatedBoxTypes)
+				foreach (var unsafeType in generatedBoxTypes)
 				{
-					var type = castilBlackboxTranslator.Application.GetTypeWithFullName(m.ExtendsMangling);
+					var type = castilBlackboxTranslator.Application.GetTypeWithFullName(unsafeType.ExtendsMangling);
 					if (type == null)
 					{
 						continue;
 					}
-					m.ExtendsMangling = type.IsInterface ? "" : type.Mangling;
-					m.Implements = type.IsInterface ? new[] {
+					unsafeType.ExtendsMangling = type.IsInterface ? "" : type.Mangling;
+					unsafeType.Implements = type.IsInterface ? new[] {
 						new ImplementsType { Mangling = type.Mangling }
 					} : null;
-					m.isStatic = type.IsStatic;
-					m.Methods = type.CallableMethods.Select(t => new MethodType {
-						signature = t.Signature,
-						isStatic = t.IsStatic,
-						returnType = t.ReturnType.Mangling
+					unsafeType.isStatic = type.IsStatic;
+					unsafeType.Methods = type.CallableMethods.Select(callable => new MethodType {
+						signature = callable.Signature,
+						isStatic = callable.IsStatic,
+						returnType = callable.ReturnType.Mangling
 					}).ToArray();
 				}
 
-				var b = new BlackBoxType {
+				var unsafeBlackbox = new BlackBoxType {
 					name = string.Format("cast#unsafe#{0}", rules.Name),
 					Items = generatedBoxTypes.ToArray(),
 					ItemsElementName = Enumerable.Repeat(ItemsChoiceType.type, generatedBoxTypes.Count).ToArray()
@@ -185,17 +185,17 @@ namespace BlackboxEditor
 				// the generated types become Network.write sinks.
 				generator.RuleVisitor = new UnsafeRuleKindVisitor();
 
-				foreach (var m in generatedBoxTypes)
-					generator.GenerateType(m);
+				foreach (var unsafeType in generatedBoxTypes)
+					generator.GenerateType(unsafeType);
 				
 				// Loaded after the flows are filled in, so the compiled documents include them.
-				castilBlackboxTranslator.LoadBlackbox(b);
+				castilBlackboxTranslator.LoadBlackbox(unsafeBlackbox);
 
-				var bi = Path.Combine(fullOutputFolder, String.Format("{0}.blackbox.xml", b.name));
-				using (var writer = XmlWriter.Create(bi, new XmlWriterSettings { Indent = true, CloseOutput = true }))
+				var unsafeRaw = Path.Combine(fullOutputFolder, String.Format("{0}.blackbox.xml", unsafeBlackbox.name));
+				using (var writer = XmlWriter.Create(unsafeRaw, new XmlWriterSettings { Indent = true, CloseOutput = true }))
 				{
 					XmlSerializer serializer = new XmlSerializer(typeof (BlackBoxType));
-					serializer.Serialize(writer, b);
+					serializer.Serialize(writer, unsafeBlackbox);
 				}
 				
 				foreach (var assembly in castilBlackboxTranslator.Documents)

@@ -20,9 +20,9 @@ namespace BlackboxEditor
             var flow = new List<FlowType>();
             int parameters = Method.Parameters();
 
-            foreach (var it in kinds)
+            foreach (var kind in kinds)
             {
-                switch (it)
+                switch (kind)
                 {
                     case KindType.collection_add:
                     case KindType.collection_set:
