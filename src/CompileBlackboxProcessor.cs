@@ -25,9 +25,8 @@ namespace BlackboxEditor
 
                     // The assemblies are added to the application before LoadBlackbox runs.
                     translator.Application.AddDocuments(documents);
-                    var path = options.Input;
 
-                    using (var file = File.OpenRead(path))
+                    using (var file = File.OpenRead(options.Input))
                     {
                         var blackbox = BlackBoxHelper.Load(file);
 
