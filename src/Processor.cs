@@ -50,9 +50,7 @@ namespace BlackboxEditor
 			RulesType rules = null;
 			if (_options.Rules != null)
 			{
-				XmlSerializer rulesSerializer = new XmlSerializer(typeof(RulesType));
-				using (FileStream rulesFileStream = File.OpenRead(_options.Rules))
-					rules = rulesSerializer.Deserialize(rulesFileStream) as RulesType;
+				rules = RulesType.Load(_options.Rules);
 			}
 			
 			#region prepare castil environment
@@ -93,9 +91,7 @@ namespace BlackboxEditor
 				};
 				foreach (string filename in OrderBlackboxes(rules.OrderedBlackboxes, _options.Blackboxes.ToList()))
 				{
-					BlackBoxType blackbox;
-					using (FileStream blackboxFileStream = File.OpenRead(filename))
-						blackbox = BlackBoxHelper.Load(blackboxFileStream);
+					BlackBoxType blackbox = BlackBoxHelper.Load(filename);
 					
 					// A leading "[...]" prefix is stripped to get the base type name, e.g.
 					// "[lib]a.B" gives "a.B".
